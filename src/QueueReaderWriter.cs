@@ -26,13 +26,11 @@ namespace PaymentGateway.QueueReaderWriter
                     mqReadQueue = MessageQueue.Create(QueuePath, false);
                     mqReadQueue.SetPermissions(@"Administrator", MessageQueueAccessRights.FullControl);
                     mqReadQueue.SetPermissions(@"Administrators", MessageQueueAccessRights.FullControl);
-                    mqReadQueue.SetPermissions("Anonymous Logon", MessageQueueAccessRights.FullControl);
-                    mqReadQueue.SetPermissions("Everyone", MessageQueueAccessRights.FullControl);
                     mqReadQueue.SetPermissions(@"System", MessageQueueAccessRights.FullControl);
                 }
                 if (pmessageformat == MessageFormat.XMLFormat)
                 {
-                    imessageformatter = new XmlMessageFormatter();
+                    imessageformatter = new XmlMessageFormatter(new Type[] { typeof(byte[]) });
                 }
                 else if (pmessageformat == MessageFormat.BinaryFormat)
                 {
@@ -80,6 +78,7 @@ namespace PaymentGateway.QueueReaderWriter
         {
             try
             {
+                mqReadQueue.Close();
                 mqReadQueue = new MessageQueue(QueuePath);
                 mqReadQueue.Formatter = imessageformatter;
                 mqReadQueue.Send(bapData);

@@ -24,8 +24,6 @@ namespace PaymentGateway.QueueReaderWriter
                     mqWriteQueue = MessageQueue.Create(strWriteQueuePath, false);
                     mqWriteQueue.SetPermissions(@"Administrator", MessageQueueAccessRights.FullControl);
                     mqWriteQueue.SetPermissions(@"Administrators", MessageQueueAccessRights.FullControl);
-                    mqWriteQueue.SetPermissions("Anonymous Logon", MessageQueueAccessRights.FullControl);
-                    mqWriteQueue.SetPermissions("Everyone", MessageQueueAccessRights.FullControl);
                     mqWriteQueue.SetPermissions(@"System", MessageQueueAccessRights.FullControl);
                 }
                 if (pmessageformat == MessageFormat.XMLFormat)
@@ -55,6 +53,7 @@ namespace PaymentGateway.QueueReaderWriter
         {
             try
             {
+                mqWriteQueue.Close();
                 mqWriteQueue = new MessageQueue(strWriteQueuePath);
                 mqWriteQueue.Formatter = imessageformatter;
                 mqWriteQueue.Send(bapData);

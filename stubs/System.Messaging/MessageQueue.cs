@@ -160,6 +160,17 @@ namespace System.Messaging
 
     public class XmlMessageFormatter : IMessageFormatter
     {
+        private Type[] typTargetTypes = new Type[0];
+
+        public XmlMessageFormatter()
+        {
+        }
+
+        public XmlMessageFormatter(Type[] typpTargetTypes)
+        {
+            typTargetTypes = typpTargetTypes;
+        }
+
         public void Write(Stream stream, object objBody)
         {
             new XmlSerializer(objBody.GetType()).Serialize(stream, objBody);
@@ -167,7 +178,11 @@ namespace System.Messaging
 
         public object Read(Stream stream)
         {
-            return new XmlSerializer(typeof(byte[])).Deserialize(stream);
+            if (typTargetTypes.Length == 0)
+            {
+                throw new InvalidOperationException("No target types are set to read the body as.");
+            }
+            return new XmlSerializer(typTargetTypes[0]).Deserialize(stream);
         }
     }
 
